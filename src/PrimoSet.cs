@@ -778,9 +778,6 @@ namespace PrimoSet
                 arguements.Add("-c");
 				arrayCount++;
 
-				arguements.Add(".setpdfwrite");
-				arrayCount++;
-
 				arguements.Add("<</NeverEmbed [false .standardfonts aload pop]>>");
 				arrayCount++;
 

@@ -8,6 +8,7 @@ namespace PrimoSet
         , Native = 1
         , ExistingInstance = 2
         , NewInstance = 3
+        , DefaultViewer = 4
     }
 
     /// <summary>
@@ -32,6 +33,7 @@ namespace PrimoSet
         , QuickUploadToFTP
         , QuickUploadToSharePoint
         , CreateThumbnails
+        , OpenPDF
     }
 
     /// <summary>
@@ -42,6 +44,18 @@ namespace PrimoSet
         None
         , Mandatory
         , Normal
+    }
+
+    /// <summary>
+    /// The one section that FromXmlFile(File, LoadType) loads.
+    /// </summary>
+    public enum LoadType
+    {
+        AppSettings
+        , DocInfo
+        , PDFSet
+        , SecInfo
+        , Streamline
     }
     #endregion
 }
