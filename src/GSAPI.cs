@@ -45,10 +45,7 @@ namespace PrimoSet
         public GSAPI(string[] args)
         {
             if (gsapi_new_instance(out instance, IntPtr.Zero) < 0)
-            {
-                instance = IntPtr.Zero;
                 return;
-            }
 
             LastStatus = gsapi_init_with_args(instance, args.Length, args);
             if (LastStatus < 0)
