@@ -63,8 +63,8 @@ namespace PrimoSet
 
         public string InstallationID
         {
-            // The default is a fresh GUID generated on each read, so until a value has been set,
-            // every read can return a different ID.
+            // The default is a fresh GUID, which the first read stores in the section, so later
+            // reads and saves keep the same ID.
             get { return GetValue("InstallationID", Guid.NewGuid().ToString()); }
             set { SetValue("InstallationID", value); }
         }

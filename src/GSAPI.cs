@@ -13,6 +13,7 @@ namespace PrimoSet
     {
         const string GS_DLL = "gsdll32.dll";
         const int e_NeedInput = -106; //more input wanted, no failure
+        const int GS_PERMIT_FILE_READING = 0;
 
         [DllImport(GS_DLL)]
         private static extern int gsapi_new_instance(out IntPtr pinstance, IntPtr caller_handle);
@@ -28,6 +29,9 @@ namespace PrimoSet
 
         [DllImport(GS_DLL)]
         private static extern int gsapi_run_string_end(IntPtr instance, int user_errors, out int pexit_code);
+
+        [DllImport(GS_DLL)]
+        private static extern int gsapi_add_control_path(IntPtr instance, int type, string path);
 
         [DllImport(GS_DLL)]
         private static extern int gsapi_exit(IntPtr instance);
@@ -72,6 +76,15 @@ namespace PrimoSet
             int exit_code;
             byte[] bytes = Encoding.Default.GetBytes(str);
             return Track(gsapi_run_string_continue(instance, bytes, (uint) bytes.Length, 0, out exit_code));
+        }
+
+        /// <summary>
+        /// Lets the engine read the file at path, which -dSAFER refuses otherwise. The path takes the
+        /// form the run string gives it, with forward slashes.
+        /// </summary>
+        public int PermitFileRead(string path)
+        {
+            return Track(gsapi_add_control_path(instance, GS_PERMIT_FILE_READING, path.Replace('\\', '/')));
         }
 
         /// <summary>

@@ -57,9 +57,7 @@ namespace PrimoSet
 			PDFSet = new PDFSettings(null);
 			UpdateSet = new UpdateSettings(null);
 
-			if (System.IO.File.Exists(File))
-				FromXmlFile(File);
-			else
+			if (!System.IO.File.Exists(File) || FromXmlFile(File) != 0)
 				InitDocument();
 		}
 
@@ -158,6 +156,10 @@ namespace PrimoSet
 				if (gs_init.IsInvalid())
 				{
 					LastError = "PDF Engine failed to initialize (Incorrect Parameters): " + PDFSet.CommandLine;
+					if (File.Exists(AppSet.OutputFileName))
+						File.Delete(AppSet.OutputFileName);
+					AppSet.OutputFileName = outFile;
+					AppSet.GenConversionLog = genDebug;
 					return -1;
 				}
 
@@ -166,10 +168,12 @@ namespace PrimoSet
 				//Prepend outFile onto PS file that user wants to print.
 				if(AppSet.AppendFile)
 				{
+					gs_init.PermitFileRead(outFile);
 					string appendToStr = String.Format("({0}) run" + Environment.NewLine, EscapePSPath(outFile));
 					exit_code = gs_init.RunStringContinue(appendToStr);
 				}
 
+				gs_init.PermitFileRead(AppSet.InputPostscript);
 				exit_code = gs_init.RunStringContinue("(" + EscapePSPath(AppSet.InputPostscript) + ") run" + Environment.NewLine);
 
 				exit_code = AddPDFMarks(ref gs_init);
@@ -200,6 +204,9 @@ namespace PrimoSet
 						File.Copy(AppSet.ConversionLogPath, psLogFile);
 					}
 				
+					if (File.Exists(AppSet.OutputFileName))
+						File.Delete(AppSet.OutputFileName);
+					AppSet.OutputFileName = outFile;
 					AppSet.GenConversionLog = genDebug;
 					return exit_code;
 				} // < Fail
@@ -439,7 +446,7 @@ namespace PrimoSet
 			arguements.Add("ps2pdf");
 			arguements.Add("-sDEVICE=pdfwrite");
 			arguements.Add("-dNOPAUSE");
-			arguements.Add("-dNOSAFER"); // has to be here for PDFmark to work!!!
+			arguements.Add("-dSAFER");
 
 			//Hard-Coded String, Yes.
 			string inFonts = "-sFONTPATH=";
@@ -466,6 +473,8 @@ namespace PrimoSet
 			else
 			{
 				arg = string.Format("-r{0}", PDFSet.Resolution);
+				arguements.Add(arg);
+				arrayCount++;
 
 				//Color Image Option Settings
 				if (PDFSet.ColorImageFilter <= 0 || PDFSet.ColorImageFilter >= 3)
@@ -932,8 +941,9 @@ namespace PrimoSet
 				{
 					txtreader.XmlResolver = null;
 
-					xDoc = new XmlDocument();
-					xDoc.Load(txtreader);
+					XmlDocument xLoad = new XmlDocument();
+					xLoad.Load(txtreader);
+					xDoc = xLoad;
 						
 					XmlElement pdSet = xDoc.DocumentElement;
 						
@@ -976,8 +986,9 @@ namespace PrimoSet
 				{
 					txtreader.XmlResolver = null;
 
-					xDoc = new XmlDocument();
-					xDoc.Load(txtreader);
+					XmlDocument xLoad = new XmlDocument();
+					xLoad.Load(txtreader);
+					xDoc = xLoad;
 						
 					XmlElement pdSet = xDoc.DocumentElement;
 						

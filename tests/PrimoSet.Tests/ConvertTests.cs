@@ -154,6 +154,12 @@ namespace PrimoSet.Tests
             Assert.Equal("PDF Conversion Failed: " + iRet, pSet.LastError);
             Assert.False(File.Exists(pdfPath));
             Assert.False(File.Exists(Path.Combine(dir, "broken.log")));
+
+            //The engine runs sandboxed: the job may read its input, but write no other file.
+            string written = Path.Combine(dir, "written.txt");
+            PrimoSet writer = TestFiles.Settings(TestFiles.PostScript(dir, "writer.ps", 1, body: "(" + written + ") (w) file closefile"), pdfPath);
+            Assert.NotEqual(0, writer.ConvertPS());
+            Assert.False(File.Exists(written));
         }
 
         [Fact]

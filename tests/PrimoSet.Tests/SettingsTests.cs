@@ -33,6 +33,20 @@ namespace PrimoSet.Tests
         }
 
         [Fact]
+        public void CorruptFile_OpensWithDefaultsThatKeepTheirInstallationID()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<PrimoSet><ApplicationSettings>");
+
+            PrimoSet opened = new PrimoSet(file);
+            string id = opened.AppSet.InstallationID;
+            Assert.Equal(id, opened.AppSet.InstallationID);
+            Assert.Equal(0, opened.ToXmlFile(file));
+
+            Assert.Equal(id, new PrimoSet(file).AppSet.InstallationID);
+        }
+
+        [Fact]
         public void FromXmlFileWithLoadType_LoadsOnlyTheSectionNamed()
         {
             SavedSettings();

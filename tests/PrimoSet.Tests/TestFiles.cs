@@ -14,9 +14,10 @@ namespace PrimoSet.Tests
     /// </summary>
     static class TestFiles
     {
+        /// <summary>A folder outside the temp folder, which the engine may read and write on its own.</summary>
         public static string NewDir()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "primoset-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "primoset-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
