@@ -14,7 +14,7 @@ namespace PrimoSet.Tests
     /// </summary>
     static class TestFiles
     {
-        /// <summary>A folder outside the temp folder, which the engine may read and write on its own.</summary>
+        /// <summary>A folder outside the temp folder (which the engine uses freely), so the tests reach its file permits.</summary>
         public static string NewDir()
         {
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "primoset-tests", Guid.NewGuid().ToString("N"));
