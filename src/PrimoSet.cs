@@ -372,12 +372,12 @@ namespace PrimoSet
 			
 			for (int index = 0; index < str.Length; index++)
 			{
-				int retVal = (int) str[index];
+				int charCode = str[index];
 				
 				if (index == 0)
-					exit_code = gs_init.RunStringContinue("FEFF" + retVal.ToString("x4"));
+					exit_code = gs_init.RunStringContinue("FEFF" + charCode.ToString("x4"));
 				else
-					exit_code = gs_init.RunStringContinue(retVal.ToString("x4"));
+					exit_code = gs_init.RunStringContinue(charCode.ToString("x4"));
 
 			}
 

@@ -44,7 +44,7 @@ namespace PrimoSet
             pDoc.PShellSet.PDFFileName = Path.GetFileNameWithoutExtension(originalFile) + ".pdf";
             // The path is fixed per user profile, so a second job started before the first one
             // finishes overwrites the first job's settings.
-            PrimoShellXML = Path.Combine(@Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\PrimoPDF", @"PrimoShellSet.xml");
+            PrimoShellXML = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\PrimoPDF", @"PrimoShellSet.xml");
 
             //generate an unique ID that will be used to create an event that Primo can pass back
             pDoc.PShellSet.PrimoInstanceID = Guid.NewGuid().ToString();
